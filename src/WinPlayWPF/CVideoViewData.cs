@@ -48,7 +48,7 @@ namespace WinPlayWPF
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < email.Length; i++)
             {
-                if (Char.IsLetterOrDigit(email[i]) || '_' == i)
+                if (Char.IsLetterOrDigit(email[i]) || '_' == email[i])
                 {
                     sb.Append(email[i]);
                 }
@@ -73,10 +73,10 @@ namespace WinPlayWPF
         public static bool ImportAllRecords(List<CVideoViewData> allRecords)
         {
 
-            // This deletes the whole file, so the licence table stored in it is wiped too. If the
-            // delete throws, nothing is imported and false is returned.
+            // This deletes the whole file and its log (h-log.file), so the licence table stored in
+            // it is wiped too. If a delete throws, nothing is imported and false is returned.
             try
-            { File.Delete(_dbPath); }
+            { File.Delete(_dbPath); File.Delete(Path.ChangeExtension(_dbPath, null) + "-log.file"); }
             catch
             {
                 return false;

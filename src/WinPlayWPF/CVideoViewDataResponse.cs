@@ -83,7 +83,7 @@ namespace WinPlayWPF
             using (var db = new LiteDB.LiteDatabase(CVideoViewData.GetConString()))
             {
                 var col = db.GetCollection<CSubscriptionResponse>(tblLicenseData);
-                col.Delete(x => true);
+                col.DeleteMany(x => true);
                 if (null != csr)
                 {
                     col.Insert(csr);

@@ -212,6 +212,7 @@ namespace WinPlayWPF
                 try {
                     int port = rand.Next(49000, 60000);
                     SERVER = new MediaController(null, port + 1);
+                    break;
                 }
                 catch {
                 }
@@ -248,6 +249,7 @@ namespace WinPlayWPF
                 }
                 catch (Exception ex) {
                     TOKENVERIFICATIONSERVICE = string.Empty;
+                    ClearLnkLock();
                     connectError = string.Concat(ex.Message, ". ", ex.InnerException).Replace(requestedHost, "");
                 }
 
@@ -257,7 +259,7 @@ namespace WinPlayWPF
 
                 if (subscriptionsUsable) {
                     allSubscrtiptions = subscriptions;
-                    if (!string.IsNullOrEmpty(TOKENVERIFICATIONSERVICE)) SyncSubscriptions();
+                    if (!string.IsNullOrEmpty(TOKENVERIFICATIONSERVICE)) SyncSubscriptions(false);
                 }
                 else if (string.IsNullOrEmpty(TOKENVERIFICATIONSERVICE)) {
                     splash.Close(TimeSpan.Zero);
@@ -410,13 +412,13 @@ namespace WinPlayWPF
             return identifier.ToString();
         }
 
-        private static void SyncSubscriptions()
+        internal static void SyncSubscriptions(bool login)
         {
             string json = CVideoViewData.GetJSONForNewRecords();
             using (WebClient client = new WebClient { Proxy = null, Encoding = Encoding.UTF8 }) {
                 client.Headers.Add("Content-Type", "application/json");
                 client.Headers.Add("user-agent", USER_AGENT);
-                string url = frmLicense3.GetAppType3URL(GetLoginID(), false);
+                string url = frmLicense3.GetAppType3URL(GetLoginID(), login);
 
                 string reply = null;
                 try {
