@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Web;
 using WinPlayWPF;
 
 namespace WinPlayWPF
@@ -207,7 +208,7 @@ namespace WinPlayWPF
                 {
                     sb.Append(",");
                 }
-                sb.AppendFormat(@"{{""guid"":""{0}"",""newSecondsWatched"":{1},""videoDurationSeconds"":{2},""newViewCount"":{3},""title"":""{4}"",""package"":""{5}""}}", dbitem.guid, dbitem.newSecondsWatched, dbitem.videoDurationSeconds, dbitem.newViewCount, dbitem.title,dbitem.package);
+                sb.AppendFormat(@"{{""guid"":""{0}"",""newSecondsWatched"":{1},""videoDurationSeconds"":{2},""newViewCount"":{3},""title"":""{4}"",""package"":""{5}""}}", dbitem.guid, dbitem.newSecondsWatched, dbitem.videoDurationSeconds, dbitem.newViewCount, HttpUtility.JavaScriptStringEncode(dbitem.title), HttpUtility.JavaScriptStringEncode(dbitem.package));
 
 
             }

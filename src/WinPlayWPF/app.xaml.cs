@@ -74,7 +74,7 @@ namespace WinPlayWPF
             APPTYPE = 3;
 
             string ext = ".___";
-            if (args.Length > 0) ext = Path.GetExtension(args[0]);
+            if (args.Length > 0 && Path.HasExtension(args[0])) ext = Path.GetExtension(args[0]);
             ext = ext.Substring(1);
 
             List<string[]> otherProducers = new List<string[]>();
@@ -178,11 +178,12 @@ namespace WinPlayWPF
                 IntPtr hWnd = FindWindow(null, APPNAME + "_Player64_MP7");
                 if (hWnd != IntPtr.Zero) {
                     IntPtr buffer = IntPtr.Zero;
+                    IntPtr text = IntPtr.Zero;
                     try {
                         COPYDATASTRUCT copyData = new COPYDATASTRUCT();
                         copyData.dwData = new IntPtr(2);
                         copyData.cbData = args[0].Length + 1;
-                        copyData.lpData = Marshal.StringToHGlobalAnsi(args[0]);
+                        copyData.lpData = text = Marshal.StringToHGlobalAnsi(args[0]);
                         buffer = Marshal.AllocCoTaskMem(Marshal.SizeOf(copyData));
                         Marshal.StructureToPtr(copyData, buffer, true);
                         SendMessage(hWnd, WM_COPYDATA, IntPtr.Zero, buffer);
@@ -194,6 +195,7 @@ namespace WinPlayWPF
                     }
                     finally {
                         if (buffer != IntPtr.Zero) Marshal.FreeCoTaskMem(buffer);
+                        if (text != IntPtr.Zero) Marshal.FreeHGlobal(text);
                     }
                 }
                 return;
@@ -450,7 +452,7 @@ namespace WinPlayWPF
         {
             return Environment.OSVersion.Platform == PlatformID.Win32NT
                 && Environment.OSVersion.Version.Major >= 6
-                && !(Environment.OSVersion.Version.Minor < 0);
+                && !(Environment.OSVersion.Version.Major == 6 && Environment.OSVersion.Version.Minor < 1);
         }
 
         private static string collectLinks()
