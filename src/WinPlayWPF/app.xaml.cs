@@ -237,7 +237,7 @@ namespace WinPlayWPF
 
                 if (string.IsNullOrEmpty(TOKENVERIFICATIONSERVICE)) TOKENVERIFICATIONSERVICE = DEFAULT_QUATATEC_CONTROL_PANEL;
 
-                string requestedHost = string.Copy(TOKENVERIFICATIONSERVICE);
+                string requestedHost = TOKENVERIFICATIONSERVICE;
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(string.Format("http://{0}", TOKENVERIFICATIONSERVICE));
                 request.UserAgent = USER_AGENT;
                 TOKENVERIFICATIONSERVICE = string.Empty;
@@ -283,7 +283,7 @@ namespace WinPlayWPF
                 return;
             }
 
-            CUtility.ShowOKMessageBox(string.Format("{0}\r\n{1}", (string)Current.Resources["lang_vid_fail1"], (string)Current.Resources["lang_vid_fail2"]), null);
+            CUtility.ShowOKMessageBox(string.Format("{0}\r\n{1}", Current.Resources["lang_vid_fail1"], Current.Resources["lang_vid_fail2"]), null);
         }
 
         private static CCustomerData ReadCustomerData(string stored, Action clearStored, string ext, List<string[]> otherProducers)
